@@ -2,13 +2,27 @@
  * NativeMethods, done on the X display so the program runs under Mono on Linux. Not part of the
  * program itself; stubs/dllmap.config maps the DLL names to the library built from this file. */
 #include <X11/Xlib.h>
+#include <X11/Xutil.h>
 #include <X11/XKBlib.h>
 #include <X11/keysym.h>
+#include <X11/Xproto.h>
+#include <X11/extensions/record.h>
 #include <pthread.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
+#include <unistd.h>
 
+typedef struct { int x, y; } POINT;
+typedef struct { POINT pt; unsigned mouseData, flags, time; void *extra; } MSLLHOOKSTRUCT;
+typedef void *(*HOOKPROC)(int code, void *wParam, void *lParam);
+
+/* libgdiplus, which Mono's System.Drawing runs on. */
+int GdipGetDC(void *graphics, void **hdc);
+int GdipReleaseDC(void *graphics, void *hdc);
+int GdipCreateBitmapFromScan0(int w, int h, int stride, int format, void *scan0, void **bitmap);
+int GdipDrawImageRectI(void *graphics, void *image, int x, int y, int w, int h);
+int GdipDisposeImage(void *image);
 
 static Display *ui;   /* for calls made on the program's own threads */
 
@@ -17,6 +31,123 @@ static Display *display(void)
     if (!ui) { XInitThreads(); ui = XOpenDisplay(NULL); }
     return ui;
 }
+
+/* ---- cursor, screen, monitor ---- */
+
+int GetCursorPos(POINT *p)
+{
+    Display *d = display();
+    Window root, child;
+    int wx, wy;
+    unsigned mask;
+    return XQueryPointer(d, DefaultRootWindow(d), &root, &child, &p->x, &p->y, &wx, &wy, &mask);
+}
+
+int SetCursorPos(int x, int y)
+{
+    Display *d = display();
+    XWarpPointer(d, None, DefaultRootWindow(d), 0, 0, 0, 0, x, y);
+    XFlush(d);
+    return 1;
+}
+
+/* Only the screen's DC (hWnd NULL) exists; its handle is the display. */
+void *GetDC(void *hwnd) { return hwnd ? NULL : display(); }
+int ReleaseDC(void *hwnd, void *hdc) { return 1; }
+
+/* Screen to a bitmap's Graphics. Under Mono the destination "HDC" is libgdiplus's GpGraphics,
+ * which refuses drawing while its HDC is out, so it is handed back for the draw and taken again. */
+int BitBlt(void *dest, int x, int y, int cx, int cy, void *src, int x1, int y1, int rop)
+{
+    Display *d = display();
+    if (src != d) return 0;
+    XImage *img = XGetImage(d, DefaultRootWindow(d), x1, y1, cx, cy, AllPlanes, ZPixmap);
+    if (!img) return 0;
+    uint32_t *px = malloc((size_t)cx * cy * 4);
+    for (int j = 0; j < cy; j++)
+        for (int i = 0; i < cx; i++) px[j * cx + i] = XGetPixel(img, i, j) | 0xFF000000;
+    XDestroyImage(img);
+    void *bitmap = NULL, *hdc;
+    GdipReleaseDC(dest, dest);
+    int ok = GdipCreateBitmapFromScan0(cx, cy, cx * 4, 0x26200A /* 32bppARGB */, px, &bitmap) == 0
+              && GdipDrawImageRectI(dest, bitmap, x, y, cx, cy) == 0;
+    if (bitmap) GdipDisposeImage(bitmap);
+    GdipGetDC(dest, &hdc);
+    free(px);
+    return ok;
+}
+
+/* One monitor at 96 dpi. */
+void *MonitorFromPoint(POINT pt, unsigned flags) { return (void *)1; }
+int GetDpiForMonitor(void *monitor, int type, unsigned *dpiX, unsigned *dpiY) { *dpiX = *dpiY = 96; return 0; }
+
+/* ---- low-level mouse hook: XRecord sees every button event on the display ---- */
+
+static Display *recordControl, *recordData;
+static XRecordContext record;
+static pthread_t recordThread;
+static HOOKPROC hookProc;
+static volatile int recording;
+
+static void OnRecord(XPointer arg, XRecordInterceptData *r)
+{
+    if (r->category == XRecordStartOfData) recording = 1;
+    else if (r->category == XRecordFromServer) {
+        xEvent *e = (xEvent *)r->data;
+        int press = e->u.u.type == ButtonPress, button = e->u.u.detail;
+        MSLLHOOKSTRUCT m = { { e->u.keyButtonPointer.rootX, e->u.keyButtonPointer.rootY }, 0, 0, r->server_time, NULL };
+        long msg = 0;
+        if (button == 1) msg = press ? 0x0201 : 0x0202;
+        else if (button == 3) msg = press ? 0x0204 : 0x0205;
+        else if ((button == 4 || button == 5) && press) {
+            msg = 0x020A;
+            m.mouseData = (uint32_t)(button == 4 ? 120 : -120) << 16;
+        }
+        if (msg) hookProc(0, (void *)msg, &m);
+    }
+    XRecordFreeData(r);
+}
+
+static void *RecordLoop(void *arg)
+{
+    XRecordEnableContext(recordData, record, OnRecord, NULL);
+    return NULL;
+}
+
+void *SetWindowsHookEx(int idHook, HOOKPROC proc, void *module, unsigned threadId)
+{
+    if (idHook != 14 || record) return NULL;
+    if (!recordControl) { display(); recordControl = XOpenDisplay(NULL); recordData = XOpenDisplay(NULL); }
+    XRecordClientSpec clients = XRecordAllClients;
+    XRecordRange *range = XRecordAllocRange();
+    range->device_events.first = ButtonPress;
+    range->device_events.last = ButtonRelease;
+    record = XRecordCreateContext(recordControl, 0, &clients, 1, &range, 1);
+    XFree(range);
+    if (!record) return NULL;
+    XSync(recordControl, False);
+    hookProc = proc;
+    recording = 0;
+    pthread_create(&recordThread, NULL, RecordLoop, NULL);
+    while (!recording) usleep(1000);   /* a Windows hook is live when the call returns */
+    return (void *)record;
+}
+
+int UnhookWindowsHookEx(void *hook)
+{
+    if (!record || (XRecordContext)(uintptr_t)hook != record) return 0;
+    XRecordDisableContext(recordControl, record);
+    XSync(recordControl, False);
+    pthread_join(recordThread, NULL);
+    XRecordFreeContext(recordControl, record);
+    XSync(recordControl, False);
+    record = 0;
+    return 1;
+}
+
+/* XRecord only watches, so there is no next hook to call and nothing is swallowed. */
+void *CallNextHookEx(void *hook, int code, void *wParam, void *lParam) { return NULL; }
+void *GetModuleHandleW(const uint16_t *name) { return (void *)1; }
 
 /* ---- keyboard: US layout ---- */
 
