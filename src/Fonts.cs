@@ -11,24 +11,26 @@ namespace AldaVex
     internal static class Fonts
     {
         private static PrivateFontCollection barlow;
+        private static bool loaded;
 
         public static Font Ui(FontStyle style)
         {
-            try
+            if (!loaded)
             {
-                if (barlow == null)
+                loaded = true;
+                try
                 {
                     PrivateFontCollection fonts = new PrivateFontCollection();
                     Add(fonts, "AldaVex.Barlow-Regular.ttf");
                     Add(fonts, "AldaVex.Barlow-Bold.ttf");
+                    // Measured once: a font that GDI+ can't measure (libgdiplus with a private font)
+                    // would break every layout, so it counts as not loaded.
+                    new Font(fonts.Families[0], 10f).GetHeight();
                     barlow = fonts;
                 }
-                return new Font(barlow.Families[0], 10f, style);
+                catch (Exception) { }
             }
-            catch (Exception)
-            {
-                return new Font(SystemFonts.MessageBoxFont, style);
-            }
+            return barlow != null ? new Font(barlow.Families[0], 10f, style) : new Font(SystemFonts.MessageBoxFont, style);
         }
 
         private static void Add(PrivateFontCollection fonts, string resource)
