@@ -149,7 +149,7 @@ int UnhookWindowsHookEx(void *hook)
 void *CallNextHookEx(void *hook, int code, void *wParam, void *lParam) { return NULL; }
 void *GetModuleHandleW(const uint16_t *name) { return (void *)1; }
 
-/* ---- keyboard: US layout ---- */
+/* ---- keyboard: US layout; shortcuts take characters, the keypad and F1-F24 ---- */
 
 static unsigned VkChar(unsigned vk)
 {
@@ -164,16 +164,8 @@ unsigned MapVirtualKeyW(unsigned code, unsigned type) { return type == 2 ? VkCha
 
 static KeySym VkSym(unsigned vk)
 {
-    static const unsigned keys[][2] = {
-        { 0x08, XK_BackSpace }, { 0x09, XK_Tab }, { 0x0D, XK_Return }, { 0x13, XK_Pause },
-        { 0x1B, XK_Escape }, { 0x21, XK_Prior }, { 0x22, XK_Next }, { 0x23, XK_End }, { 0x24, XK_Home },
-        { 0x25, XK_Left }, { 0x26, XK_Up }, { 0x27, XK_Right }, { 0x28, XK_Down }, { 0x2C, XK_Print },
-        { 0x2D, XK_Insert }, { 0x2E, XK_Delete },
-    };
     if (vk >= 0x60 && vk <= 0x69) return XK_KP_0 + vk - 0x60;
     if (vk >= 0x70 && vk <= 0x87) return XK_F1 + vk - 0x70;
-    for (unsigned i = 0; i < sizeof keys / sizeof keys[0]; i++)
-        if (keys[i][0] == vk) return keys[i][1];
     return VkChar(vk);   /* Latin-1 keysyms are the characters themselves */
 }
 

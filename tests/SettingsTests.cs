@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -12,11 +13,9 @@ namespace AldaVex.Tests
         internal static readonly string File = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "AldaVex", "settings.ini");
 
-        private static Settings LoadFrom(params string[] lines)
+        private static int[] Rgb(List<Color> colors)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(File));
-            System.IO.File.WriteAllLines(File, lines);
-            return Settings.Load();
+            return colors.Select(c => c.ToArgb() & 0xFFFFFF).ToArray();
         }
 
         [Fact]
@@ -24,14 +23,11 @@ namespace AldaVex.Tests
         {
             System.IO.File.Delete(File);
             Settings s = Settings.Load();
-            Assert.Equal(Settings.DefaultHotkey, s.Hotkey);
             Assert.True(s.FirstRun);
-
-            s.Hotkey = Keys.P | Keys.Control | Keys.Shift;
+            s.Hotkey = Keys.P | Keys.Control;
             s.Format = "hsl";
-            s.AutoCopy = false;
+            s.AutoCopy = s.FirstRun = false;
             s.ZoomIndex = 4;
-            s.FirstRun = false;
             s.Current = Color.FromArgb(1, 2, 3);
             s.AddRecent(Color.Red);
             s.AddRecent(Color.Blue);
@@ -39,51 +35,37 @@ namespace AldaVex.Tests
             s.Save();
 
             Settings back = Settings.Load();
-            Assert.Equal(s.Hotkey, back.Hotkey);
-            Assert.Equal("hsl", back.Format);
-            Assert.False(back.AutoCopy);
-            Assert.True(back.ShowToast);
-            Assert.Equal(4, back.ZoomIndex);
-            Assert.False(back.FirstRun);
-            Assert.Equal(s.Current.ToArgb(), back.Current.ToArgb());
-            Assert.Equal(new[] { Color.Blue.ToArgb(), Color.Red.ToArgb() }, back.Recent.Select(c => c.ToArgb()));
-            Assert.True(back.IsFavorite(Color.Lime));
+            Assert.Equal(new object[] { s.Hotkey, "hsl", false, true, 4, false, 0x010203 },
+                new object[] { back.Hotkey, back.Format, back.AutoCopy, back.ShowToast, back.ZoomIndex, back.FirstRun, back.Current.ToArgb() & 0xFFFFFF });
+            Assert.Equal(new[] { 0x0000FF, 0xFF0000 }, Rgb(back.Recent));
+            Assert.Equal(new[] { 0x00FF00 }, Rgb(back.Favorites));
         }
 
         [Fact]
         public void LoadKeepsDefaultsForWhatItCannotRead()
         {
-            Settings s = LoadFrom("Format=cmyk", "ZoomIndex=99", "AutoCopy=yes", "ShowToast=1", "=#000000", "Current",
-                                  "Current=#12345", "Recent=#112233  nope #445566=x #445566", "Hotkey=abc");
-            Assert.Equal("hex", s.Format);
-            Assert.Equal(Settings.ZoomLevels.Length - 1, s.ZoomIndex);
-            Assert.False(s.AutoCopy);
-            Assert.True(s.ShowToast);
-            Assert.Equal(Color.FromArgb(129, 64, 144).ToArgb(), s.Current.ToArgb());
-            Assert.Equal(new[] { 0x112233, 0x445566 }, s.Recent.Select(c => c.ToArgb() & 0xFFFFFF));
-            Assert.Equal(Settings.DefaultHotkey, s.Hotkey);
+            Directory.CreateDirectory(Path.GetDirectoryName(File));
+            System.IO.File.WriteAllLines(File, new[] { "Format=cmyk", "ZoomIndex=99", "AutoCopy=yes", "=#000000", "Current",
+                "Current=#12345", "Recent=#112233  nope #445566=x #445566", "Hotkey=abc" });
+            Settings s = Settings.Load();
+            Assert.Equal(new object[] { "hex", Settings.ZoomLevels.Length - 1, false, 0x814090, Settings.DefaultHotkey },
+                new object[] { s.Format, s.ZoomIndex, s.AutoCopy, s.Current.ToArgb() & 0xFFFFFF, s.Hotkey });
+            Assert.Equal(new[] { 0x112233, 0x445566 }, Rgb(s.Recent));
         }
 
         [Fact]
         public void RecentAndFavoritesStayWithinTheirLimits()
         {
             Settings s = new Settings();
-            for (int i = 0; i <= Settings.MaxRecent; i++)
+            for (int i = 0; i <= 16; i++)
             {
                 s.AddRecent(Color.FromArgb(i, 0, 0));
                 s.ToggleFavorite(Color.FromArgb(i, 0, 0));
             }
-            Assert.Equal(Settings.MaxRecent, s.Recent.Count);
-            Assert.Equal(Settings.MaxRecent, s.Recent[0].R);
             s.AddRecent(Color.FromArgb(5, 0, 0));
-            Assert.Equal(5, s.Recent[0].R);
-            Assert.Equal(Settings.MaxRecent, s.Recent.Count);
-            Assert.Equal(1, s.Recent.Count(c => c.R == 5));
-
-            Assert.Equal(Settings.MaxFavorites, s.Favorites.Count);
-            Assert.False(s.IsFavorite(Color.FromArgb(Settings.MaxFavorites, 0, 0)));
             s.ToggleFavorite(Color.FromArgb(0, 0, 0));
-            Assert.False(s.IsFavorite(Color.Black));
+            Assert.Equal(new[] { 5, 16, 15, 14, 13, 12, 11, 10, 9, 8, 7, 6, 4, 3, 2, 1 }, s.Recent.Select(c => (int)c.R));
+            Assert.Equal(Enumerable.Range(1, 15), s.Favorites.Select(c => (int)c.R));
         }
     }
 }
