@@ -38,8 +38,9 @@ namespace AldaVex
                 ColorFormat shown = f;
                 Button copy = new Button { Text = "Copiar", AutoSize = true };
                 copy.Click += delegate { if (Copied != null) Copied(shown.Write(settings.Current)); };
-                texts.Add(new Label { AutoSize = true, Padding = new Padding(0, 6, 0, 0) });
-                body.Controls.Add(Row(copy, texts[texts.Count - 1]));
+                Label text = new Label { AutoSize = true, Padding = new Padding(0, 6, 0, 0) };
+                texts.Add(text);
+                body.Controls.Add(Row(copy, text));
             }
             body.Controls.AddRange(new Control[]
             {
