@@ -52,7 +52,7 @@ namespace AldaVex
                 settings.AutoCopy = autoCopy.Checked;
                 settings.ShowToast = showToast.Checked;
                 settings.Save();
-                if (autostart.Checked != Autostart.IsEnabled) Autostart.Set(autostart.Checked);
+                Autostart.Set(autostart.Checked);
             };
             Controls.Add(MainForm.Column(MainForm.Title("Atalho para pegar uma cor"), MainForm.Row(shortcut, reset),
                 MainForm.Title("Formato ao copiar"), format, autoCopy, showToast, autostart, MainForm.Row(ok, cancel)));
