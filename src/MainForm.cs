@@ -35,9 +35,8 @@ namespace AldaVex
             FlowLayoutPanel body = Column(swatch, Row(pick, favorite));
             foreach (ColorFormat f in ColorFormats.All)
             {
-                ColorFormat shown = f;
                 Button copy = new Button { Text = "Copiar", AutoSize = true };
-                copy.Click += delegate { if (Copied != null) Copied(shown.Write(settings.Current)); };
+                copy.Click += delegate { if (Copied != null) Copied(f.Write(settings.Current)); };
                 Label text = new Label { AutoSize = true, Padding = new Padding(0, 6, 0, 0) };
                 texts.Add(text);
                 body.Controls.Add(Row(copy, text));
@@ -81,10 +80,9 @@ namespace AldaVex
             for (int i = palette.Controls.Count - 1; i >= 0; i--) palette.Controls[i].Dispose();
             foreach (Color c in colors)
             {
-                Color chosen = c;
                 Panel s = new Panel { BackColor = c, Size = new Size(24, 24), BorderStyle = BorderStyle.FixedSingle, Cursor = Cursors.Hand };
                 // Refreshed after the click, since the refresh disposes the clicked swatch.
-                s.Click += delegate { settings.Current = chosen; BeginInvoke((MethodInvoker)RefreshAll); };
+                s.Click += delegate { settings.Current = c; BeginInvoke((MethodInvoker)RefreshAll); };
                 palette.Controls.Add(s);
             }
         }

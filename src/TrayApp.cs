@@ -108,11 +108,9 @@ namespace AldaVex
             formatMenu = new ToolStripMenuItem("Formato ao copiar");
             foreach (ColorFormat f in ColorFormats.All)
             {
-                // Each menu handler captures its own format.
-                ColorFormat chosen = f;
                 ToolStripMenuItem item = new ToolStripMenuItem(f.Name, null, delegate
                 {
-                    settings.Format = chosen.Id;
+                    settings.Format = f.Id;
                     settings.Save();
                     if (main != null) main.RefreshAll();
                 });
