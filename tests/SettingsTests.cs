@@ -57,7 +57,7 @@ namespace AldaVex.Tests
         public void RecentAndFavoritesStayWithinTheirLimits()
         {
             Settings s = new Settings();
-            for (int i = 0; i <= 16; i++)
+            for (int i = 0; i <= Settings.MaxRecent; i++)
             {
                 s.AddRecent(Color.FromArgb(i, 0, 0));
                 s.ToggleFavorite(Color.FromArgb(i, 0, 0));
